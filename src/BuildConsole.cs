@@ -40,7 +40,7 @@ namespace DalmatianBuild
                     version = versionMap[input.ToUpperInvariant()];
                     break;
                 }
-                else if (System.Text.RegularExpressions.Regex.IsMatch(input, @"([0-9]+\.)([0-9]+\.)([0-9]+\.)?([0-9]+)"))
+                else if (System.Text.RegularExpressions.Regex.IsMatch(input, @"^([0-9]+\.)([0-9]+\.)([0-9]+\.)?([0-9]+)$"))
                 {
                     version = new Version(input);
                     break;

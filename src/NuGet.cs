@@ -204,9 +204,7 @@ namespace DalmatianBuild
             {
                 var filesNode = doc.SelectSingleNode("/ns:package/ns:files", namespaces);
 
-                // This hard-codes one schema namespace, so in a manifest using another revision
-                // the new element lands in a different namespace from its siblings.
-                var fileNode = doc.CreateElement("file", "http://schemas.microsoft.com/packaging/2011/08/nuspec.xsd");
+                var fileNode = doc.CreateElement("file", namespaces.LookupNamespace("ns"));
                 fileNode.SetAttribute("src", source);
                 fileNode.SetAttribute("target", target);
 

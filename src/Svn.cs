@@ -111,7 +111,7 @@ namespace DalmatianBuild
                 // if the url so far ends with a slash
                 // just append that path
                 if (url.EndsWith("/"))
-                    url += path;
+                    url += path.Replace("\\", "/");
                 else
                     url = url + "/" + path.Replace("\\", "/");
             }
