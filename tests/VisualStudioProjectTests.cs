@@ -25,7 +25,7 @@ namespace DalmatianBuild.Tests
             projects.SetAssemblyOriginatorKeyFile(file, "new.snk");
 
             string changed = group.Replace("v2.0", "v4.0").Replace(">bin<", @">bin\Release<").Replace("old.snk", "new.snk");
-            Assert.Equal(string.Format(project, changed + changed + items), File.ReadAllText(file).Replace("\r\n", "\n"));
+            Assert.Equal(string.Format(project, changed + changed + items), File.ReadAllText(file));
         }
     }
 }
