@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Globalization;
 
@@ -60,9 +61,10 @@ namespace DalmatianBuild
                 throw new FileNotFoundException("Unable to find NuGet.exe or invalid path specified in NuGetPath property. Add NuGet.CommandLine to the solution or specify a value in 'NuGetPath' property.");
 
             // Neither path has its quotes doubled, and a null outputDirectory becomes an empty
-            // quoted argument.
+            // quoted argument. Trailing backslashes are doubled so that they do not escape the
+            // closing quote.
             string args = "pack \"" + nuSpecFile + "\" ";
-            args += " -OutputDirectory \"" + outputDirectory + "\"";
+            args += " -OutputDirectory \"" + Regex.Replace(outputDirectory ?? "", @"\\+$", "$0$0") + "\"";
 
             ProcessStartInfo psi = new ProcessStartInfo(NuGetPath, args);
             psi.UseShellExecute = false;

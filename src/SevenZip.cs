@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 
 
 namespace DalmatianBuild
@@ -122,12 +123,13 @@ namespace DalmatianBuild
                 throw new FileNotFoundException("Invalid SevenZipExePath or unable to locate executable");
 
             // The -o switch takes its directory with no space, so the quotes wrap the whole
-            // switch, e.g. "-oC:\dest".
+            // switch, e.g. "-oC:\dest". Trailing backslashes are doubled so that they do not escape
+            // the closing quote.
             string sz_args = string.Format(
                 CultureInfo.InvariantCulture,
                 "x \"-o{1}\" \"{0}\"",
                 archiveFileName,
-                destinationDirectory
+                Regex.Replace(destinationDirectory, @"\\+$", "$0$0")
             );
 
             ProcessStartInfo p_info = new ProcessStartInfo(SevenZipExePath, sz_args);

@@ -190,7 +190,7 @@ namespace DalmatianBuild
             string args = string.Format(
                 CultureInfo.InvariantCulture,
                 "create \"{0}\"",
-                repositoryUrl
+                escapeArgument(repositoryUrl)
             );
 
             executeCommand(SvnAdminExePath, args);
@@ -210,7 +210,7 @@ namespace DalmatianBuild
                 CultureInfo.InvariantCulture,
                 "export --non-interactive \"{0}\" \"{1}\"",
                 repositoryUrl,
-                destinationPath
+                escapeArgument(destinationPath)
             );
 
             executeCommand(SvnExePath, args);
@@ -233,7 +233,7 @@ namespace DalmatianBuild
             string args = string.Format(
                 CultureInfo.InvariantCulture,
                 "import --non-interactive \"{0}\" \"{1}\" --message \"{2}\"",
-                sourcePath,
+                escapeArgument(sourcePath),
                 repositoryUrl,
                 escapeArgument(message)
             );

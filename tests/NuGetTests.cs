@@ -86,7 +86,8 @@ namespace DalmatianBuild.Tests
             DalmatianTools.NuGet.AddFile(file, "readme.txt", "content");
             DalmatianTools.NuGet.NuGetPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NuGet.exe");
 
-            DalmatianTools.NuGet.Pack(file, Path.Combine(Root, "out"));
+            // A trailing '\' must not swallow the closing quote.
+            DalmatianTools.NuGet.Pack(file, Path.Combine(Root, "out") + "\\");
 
             using (ZipArchive package = ZipFile.OpenRead(Path.Combine(Root, "out", "Sample.2.3.4.nupkg")))
             {

@@ -34,6 +34,10 @@ namespace DalmatianBuild.Tests
 
             Assert.Equal(new[] { "a.txt", "sub/b.txt" }, Files(archive));
             Assert.Equal("sub/b.txt", File.ReadAllText(Path.Combine(Root, "extracted", "sub", "b.txt")));
+
+            // A destination ending in '\' keeps its closing quote; here '\' is part of the name.
+            DalmatianTools.SevenZip.Extract(archive, Path.Combine(Root, "copy") + "\\");
+            Assert.Contains(Path.Combine(Root, "copy") + "\\", Directory.GetDirectories(Root));
         }
 
         [Fact]

@@ -44,6 +44,13 @@ namespace DalmatianBuild.Tests
 
             Assert.Equal("Read me", File.ReadAllText(Path.Combine(Root, "export", "docs", "readme.txt")));
             Assert.Contains("<msg>" + message + "</msg>", Run("svn", "log --xml " + trunk, Root));
+
+            // Local paths ending in '\' keep their closing quotes; here '\' is part of the name.
+            string copy = Path.Combine(Root, "copy") + "\\";
+            svn.Export(trunk, copy);
+            svn.Import(copy, svn.UrlAppend(trunk, "copy"), message);
+            Assert.Contains("docs/", Run("svn", "list " + svn.UrlAppend(trunk, "copy"), Root));
+
             Assert.Throws<Exception>(() => svn.Import(Path.Combine(Root, "source"), svn.UrlAppend(svn.PathToUrl(Root), "none"), message));
         }
     }

@@ -64,7 +64,8 @@ namespace DalmatianBuild.Tests
             for (int i = 0; i < m_Variables.Length; i++)
                 Environment.SetEnvironmentVariable(m_Variables[i], m_SavedValues[i]);
 
-            Directory.Delete(Root, true);
+            // rm, because Mono under MONO_IOMAP=all cannot delete a name holding '\'.
+            Run("rm", "-rf \"" + Root + "\"", Path.GetTempPath());
         }
     }
 }
