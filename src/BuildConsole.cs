@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace DalmatianBuild
@@ -65,6 +66,7 @@ namespace DalmatianBuild
         {
             var labels = new List<string>() { labelA, labelB, labelC, labelD };
             var values = new List<T>() { valueA, valueB, valueC, valueD };
+            bool endOfInput = false;
 
             for (byte i = 0; i < labels.Count; i++)
             {
@@ -77,6 +79,13 @@ namespace DalmatianBuild
             {
                 Console.Write("Select: ");
                 string input = Console.ReadLine();
+
+                // End of input takes defaultOption once; if that fails too, no answer can follow.
+                if (input == null)
+                {
+                    if (endOfInput) throw new EndOfStreamException("End of input before a valid selection");
+                    endOfInput = true;
+                }
 
                 // Empty input falls back to defaultOption; the default ' ' then fails the letter
                 // check, so no default exists unless one is passed.
@@ -112,8 +121,8 @@ namespace DalmatianBuild
             while (true)
             {
                 Console.Write("{0} [Y/N]: ", prompt);
-                // Null at end of input becomes an empty string, which loops and prompts again.
-                string resp = Console.ReadLine() ?? "";
+                string resp = Console.ReadLine();
+                if (resp == null) throw new EndOfStreamException("End of input before a Y or N answer");
                 resp = resp.ToUpperInvariant();
 
                 if (resp == "Y" || resp == "YES")

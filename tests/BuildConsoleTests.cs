@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DalmatianBuild.Tests
@@ -57,6 +58,9 @@ namespace DalmatianBuild.Tests
             Assert.Equal(2, Answer("E\n\n").Choose("One", 1, "Two", 2, defaultOption: 'B'));
             Assert.Equal(1, InvalidSelections);
             Assert.Contains("A  One", m_Output.ToString());
+
+            // End of input with no valid default throws rather than asking forever.
+            Assert.Throws<AggregateException>(() => Task.Run(() => Answer("").Choose("One", 1)).Wait(5000));
         }
 
         [Fact]
@@ -66,6 +70,7 @@ namespace DalmatianBuild.Tests
             Assert.False(Answer("N\n").ChooseYesNo("Release"));
             Assert.False(Answer("no\n").ChooseYesNo("Release"));
             Assert.Equal(1, InvalidSelections);
+            Assert.Throws<AggregateException>(() => Task.Run(() => Answer("maybe\n").ChooseYesNo("Release")).Wait(5000));
         }
     }
 }
