@@ -95,12 +95,12 @@ namespace DalmatianBuild
             if (!File.Exists(nuSpecFile))
                 throw new FileNotFoundException("File not found", nuSpecFile);
 
-            var awesome = new XmlDocument();
-            awesome.Load(nuSpecFile);
+            var doc = new XmlDocument();
+            doc.Load(nuSpecFile);
 
-            string namespaceURI = awesome.DocumentElement.NamespaceURI;
+            string namespaceURI = doc.DocumentElement.NamespaceURI;
 
-            namespaces = new XmlNamespaceManager(awesome.NameTable);
+            namespaces = new XmlNamespaceManager(doc.NameTable);
 
             // Any namespace ending in nuspec.xsd is accepted; a manifest with no namespace ends
             // with an empty string and is rejected.
@@ -113,7 +113,7 @@ namespace DalmatianBuild
                 throw new Exception("Namespace does not apper to be a valid nuspec namespace");
             }
 
-            return awesome;
+            return doc;
         }
 
         public void SetVersion(string nuSpecFile, Version version)
