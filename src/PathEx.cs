@@ -14,7 +14,7 @@ namespace DalmatianBuild
             // Candidates are tried in the given order, so callers list the preferred path first.
             foreach (var p in paths)
             {
-                string candidate = GetPath2(p);
+                string candidate = ResolvePath(p);
                 if (candidate != null)
                     return candidate;
             }
@@ -52,14 +52,14 @@ namespace DalmatianBuild
             return null;
         }
 
-        private static string GetPath2(string path)
+        private static string ResolvePath(string path)
         {
             //we represent the packages directory with a placeholder, because the nuget packages directory will not always be in the same location
             if (path.IndexOf("%NuGetPackages%", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 // Looks for packages three levels up, then four; if neither exists, Replace gets a
                 // null value, which removes the placeholder and leaves a relative path.
-                path = path.Replace("%NuGetPackages%", GetPath2(@"..\..\..\packages") ?? GetPath2(@"..\..\..\..\packages"));
+                path = path.Replace("%NuGetPackages%", ResolvePath(@"..\..\..\packages") ?? ResolvePath(@"..\..\..\..\packages"));
             }
 
             path = Environment.ExpandEnvironmentVariables(path);
@@ -88,7 +88,7 @@ namespace DalmatianBuild
                                     return child;
 
                                 // Recursing handles any further wildcards later in the path.
-                                var subResult = GetPath2(Path.Combine(child, suffix));
+                                var subResult = ResolvePath(Path.Combine(child, suffix));
                                 if (subResult != null)
                                     return subResult;
                             }
