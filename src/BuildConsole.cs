@@ -70,9 +70,8 @@ namespace DalmatianBuild
 
             for (byte i = 0; i < labels.Count; i++)
             {
-                byte x = (byte) ('A' + i);
                 if(!string.IsNullOrEmpty(labels[i]))
-                    Console.WriteLine("{0}  {1}", (char) x, labels[i]);
+                    Console.WriteLine("{0}  {1}", (char) ('A' + i), labels[i]);
             }
 
             while (true)
@@ -103,7 +102,7 @@ namespace DalmatianBuild
                     continue;
                 }
 
-                byte idx = (byte) ((byte) input.ToUpperInvariant()[0] - (byte) ('A'));
+                byte idx = (byte) (input.ToUpperInvariant()[0] - 'A');
                 // idx is a byte and can never be negative, so only the upper bound does any work
                 // here.
                 if (idx < 0 || idx >= labels.Count)
